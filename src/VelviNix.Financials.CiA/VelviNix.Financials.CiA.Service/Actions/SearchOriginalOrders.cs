@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using PriraTor.Connectors.Sdk.Core;
@@ -12,16 +13,16 @@ using PriraTor.Connectors.VelviNix.Financials.Library;
 namespace PriraTor.Connectors.VelviNix.Financials.Service.Actions
 {
     /// <summary>
-    /// Search provider for searching supplier purchase invoices.
+    /// Search provider for purchase orders.
     /// </summary>
-    internal class SearchPurchaseInvoices : SearchProviderBase<OriginalInvoiceSearchParams, OriginalInvoiceDetails>
+    internal class SearchOriginalOrders : SearchProviderBase<OriginalOrderSearchParams, OriginalOrderDetails>
     {
         /// <summary>
-        /// Initializes a new instance of the <see cref="SearchPurchaseInvoices"/> class.
+        /// Initializes a new instance of the <see cref="SearchOriginalOrders"/> class.
         /// </summary>
         /// 
         /// <param name="connector"></param>
-        public SearchPurchaseInvoices(Connector connector)
+        public SearchOriginalOrders(Connector connector)
             : base(connector)
         {
         }
@@ -35,9 +36,12 @@ namespace PriraTor.Connectors.VelviNix.Financials.Service.Actions
         /// </param>
         /// 
         /// <returns></returns>
-        protected override OriginalInvoiceSearchParams LoadSearchParams(SearchQuery search_query)
+        protected override OriginalOrderSearchParams LoadSearchParams(SearchQuery search_query)
         {
-            var params_ = new OriginalInvoiceSearchParams();
+            var params_ = new OriginalOrderSearchParams()
+            {
+                UseDeliveryDate = true
+            };
 
             foreach (var node in search_query.SearchNodes)
             {
@@ -48,8 +52,8 @@ namespace PriraTor.Connectors.VelviNix.Financials.Service.Actions
 
                 switch (node.Name)
                 {
-                    case "PIN":
-                        params_.PIN = node.Properties.FirstOrDefault(p => p.Name == "PIN").Value;
+                    case "Purchase Order":
+                        params_.PurchaseOrderNumber = node.Properties.FirstOrDefault(p => p.Name == "PIN").Value;
                         break;
                     case "Supplier":
                         foreach (var node_property in node.Properties)
@@ -63,7 +67,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.Service.Actions
                                     params_.SupplierABN = node_property.Value;
                                     break;
                                 case "Bank Account Number":
-                                    params_.SupplierBankAccountNumber = node_property.Value;
+                                    params_.SupplierBankAccount = node_property.Value;
                                     break;
                                 case "Branch Number":
                                     params_.SupplierBranchNumber = node_property.Value;
@@ -71,14 +75,11 @@ namespace PriraTor.Connectors.VelviNix.Financials.Service.Actions
                             }
                         }
                         break;
+                    case "Buyer":
+                        params_.BuyerCardCode = node.Properties.FirstOrDefault(p => p.Name == "Code").Value;
+                        break;
                     case "Description":
-                        params_.POHRDescription = node.Properties.FirstOrDefault(p => p.Name == "Description").Value;
-                        break;
-                    case "Status":
-                        params_.Status = node.Properties.FirstOrDefault(p => p.Name == "Status").Value;
-                        break;
-                    case "Supplier Invoice No":
-                        params_.InvoiceNumber = node.Properties.FirstOrDefault(p => p.Name == "Supplier Invoice No").Value;
+                        params_.Description = node.Properties.FirstOrDefault(p => p.Name == "Description").Value;
                         break;
                     case "Details":
                         foreach (var node_property in node.Properties)
@@ -103,8 +104,11 @@ namespace PriraTor.Connectors.VelviNix.Financials.Service.Actions
                                 case "Process Category":
                                     params_.ProcessCategory = node_property.Value;
                                     break;
-                                case "Order number":
+                                case "Order Number":
                                     params_.OrderNumber = node_property.Value;
+                                    break;
+                                case "Purchase Type":
+                                    params_.PurchaseType = node_property.Value;
                                     break;
                                 case "Header Financial Year":
                                     params_.HeaderFinanicalYear = node_property.Value.TryAsInt32();
@@ -117,11 +121,6 @@ namespace PriraTor.Connectors.VelviNix.Financials.Service.Actions
                                     break;
                                 case "Detail Financial Year":
                                     params_.DetailFinanicalYear = node_property.Value.TryAsInt32();
-                                    break;
-                                case "Purchase Type":
-                                    params_.PurchaseType = node_property.Value;
-                                    break;
-                                default:
                                     break;
                             }
                         }
@@ -144,6 +143,23 @@ namespace PriraTor.Connectors.VelviNix.Financials.Service.Actions
                     case "Cost Object 2":
                         params_.OrderNumber = node.Properties.FirstOrDefault(p => p.Name == "Cost Object 2 Code").Value;
                         break;
+                    case "Dates":
+                        foreach (var node_property in node.Properties)
+                        {
+                            switch (node_property.Name)
+                            {
+                                case "Use Requested Delivery Date":
+                                    params_.UseDeliveryDate = node_property.Value.TryAsBoolean();
+                                    break;
+                                case "From":
+                                    params_.RequestedDeliveryDate.First = node_property.Value.TryAsDateTime(DateTimeStyles.AssumeLocal);
+                                    break;
+                                case "To":
+                                    params_.RequestedDeliveryDate.Last = node_property.Value.TryAsDateTime(DateTimeStyles.AssumeLocal);
+                                    break;
+                            }
+                        }
+                        break;
                 }
             }
 
@@ -163,15 +179,15 @@ namespace PriraTor.Connectors.VelviNix.Financials.Service.Actions
         /// </param>
         /// 
         /// <param name="search_params">
-        /// Original invoice search parameters.
+        /// Original order search parameters.
         /// </param>
         /// 
         /// <returns>
-        /// Collection of original invoice details.
+        /// Collection of original order details.
         /// </returns>
-        protected override Task<List<OriginalInvoiceDetails>> ExecuteSearchAsync(IContext context, FinancialsClient client, OriginalInvoiceSearchParams search_params)
+        protected override Task<List<OriginalOrderDetails>> ExecuteSearchAsync(IContext context, FinancialsClient client, OriginalOrderSearchParams search_params)
         {
-            return client.SearchOriginalInvoiceListAsync(search_params);
+            return client.SearchOriginalOrderListAsync(search_params);
         }
 
         /// <summary>
@@ -185,46 +201,46 @@ namespace PriraTor.Connectors.VelviNix.Financials.Service.Actions
         /// <returns>
         /// Search nodes with create properties.
         /// </returns>
-        protected override IEnumerable<ISearchNode> MakeSearchNodes(IEnumerable<OriginalInvoiceDetails> search_results)
+        protected override IEnumerable<ISearchNode> MakeSearchNodes(IEnumerable<OriginalOrderDetails> search_results)
         {
-            foreach (var invoice in search_results)
+            foreach (var order in search_results)
             {
                 var search_node = new SearchNode
                 {
-                    Id = invoice.PIN,
-                    Name = invoice.PIN,
-                    DateCreated = invoice.SupplierInvoiceDate,
+                    Id = order.PurchaseOrderNumber,
+                    Name = order.PurchaseOrderNumber,
+                    DateCreated = order.PurchaseDate,
                     SearchNodes = Enumerable.Empty<SearchNode>(),
                     Properties = new List<NodeProperty>
                     {
-                        new NodeProperty("Supplier Name", invoice.SupplierName),
-                        new NodeProperty("ABN", invoice.SupplierABN),
-                        new NodeProperty("Bank Account Number", invoice.SupplierBankAccountNumber),
-                        new NodeProperty("Entity Type", invoice.EntityType),
-                        new NodeProperty("Entity Code", invoice.EntityCode),
-                        new NodeProperty("Employee ID", invoice.EmployeeId),
-                        new NodeProperty("Work Category", invoice.CategoryCode),
-                        new NodeProperty("Work Group", invoice.WorkGroupCode),
-                        new NodeProperty("Process Category", invoice.ProcessCategory),
-                        new NodeProperty("Order Number", invoice.OrderNumber),
-                        new NodeProperty("Header Financial Year", invoice.HeaderFinanicalYear),
-                        new NodeProperty("Line Financial Year", invoice.LineFinanicalYear),
-                        new NodeProperty("Transaction Financial Year", invoice.TransactionFinanicalYear),
-                        new NodeProperty("Detail Financial Year", invoice.DetailFinanicalYear),
-                        new NodeProperty("Purchase Type", invoice.PurchaseType),
-                        new NodeProperty("PIN", invoice.PIN),
-                        new NodeProperty("POHR Description", invoice.POHRDescription),
-                        new NodeProperty("Location", invoice.LocationCode),
-                        new NodeProperty("Invoice Number", invoice.SupplierInvoiceNo),
-                        new NodeProperty("Status", invoice.Status),
-                        new NodeProperty("Tax Code Conversion", invoice.TaxCodeConversionRate)
+                        new NodeProperty("Supplier Name", order.SupplierName),
+                        new NodeProperty("ABN", order.SupplierABN),
+                        new NodeProperty("Bank Account Number", order.SupplierBankAccount),
+                        new NodeProperty("Entity Type", order.EntityType),
+                        new NodeProperty("Entity Code", order.EntityCode),
+                        new NodeProperty("Employee ID", order.EmployeeId),
+                        new NodeProperty("Work Category", order.CategoryCode),
+                        new NodeProperty("Work Group", order.WorkGroupCode),
+                        new NodeProperty("Process Category", order.ProcessCategory),
+                        new NodeProperty("Order Number", order.OrderNumber),
+                        new NodeProperty("Header Financial Year", order.HeaderFinanicalYear),
+                        new NodeProperty("Line Financial Year", order.LineFinanicalYear),
+                        new NodeProperty("Transaction Financial Year", order.TransactionFinanicalYear),
+                        new NodeProperty("Detail Financial Year", order.DetailFinanicalYear),
+                        new NodeProperty("Purchase Type", order.PurchaseType),
+                        new NodeProperty("PO", order.PurchaseOrderNumber),
+                        new NodeProperty("Order Description", order.PurchaseOrderDescription),
+                        new NodeProperty("Location", order.LocationCode),
+                        new NodeProperty("Buyer Code", order.BuyerCardCode),
+                        new NodeProperty("Buyer Card Name", order.BuyerCardName),
+                        new NodeProperty("Status", order.Status)
                     }
                 };
 
                 yield return search_node;
             }
         }
-        
+
         /// <summary>
         /// Get search node properties from display fields.
         /// </summary>
@@ -242,9 +258,9 @@ namespace PriraTor.Connectors.VelviNix.Financials.Service.Actions
             {
                 display_fields = new List<string>
                 {
-                    "PIN",
+                    "PO",
+                    "Order Description",
                     "Supplier Name",
-                    "POHR Description",
                     "Status"
                 };
             }
@@ -255,31 +271,32 @@ namespace PriraTor.Connectors.VelviNix.Financials.Service.Actions
 
                 switch (display_field.Trim().ToLower())
                 {
-                    case "supplier name": field = nameof(OriginalInvoiceDetails.SupplierName); break;
-                    case "abn": field = nameof(OriginalInvoiceDetails.SupplierABN); break;
+                    case "supplier name": field = nameof(OriginalOrderDetails.SupplierName); break;
+                    case "abn": field = nameof(OriginalOrderDetails.SupplierABN); break;
                     case "bank account":
-                    case "bank account number": field = nameof(OriginalInvoiceDetails.SupplierBankAccountNumber); break;
-                    case "entity type": field = nameof(OriginalInvoiceDetails.EntityType); break;
-                    case "entity code": field = nameof(OriginalInvoiceDetails.EntityCode); break;
-                    case "employee id": field = nameof(OriginalInvoiceDetails.EmployeeId); break;
+                    case "bank account number": field = nameof(OriginalOrderDetails.SupplierBankAccount); break;
+                    case "entity type": field = nameof(OriginalOrderDetails.EntityType); break;
+                    case "entity code": field = nameof(OriginalOrderDetails.EntityCode); break;
+                    case "employee id": field = nameof(OriginalOrderDetails.EmployeeId); break;
                     case "category code":
-                    case "work category code": field = nameof(OriginalInvoiceDetails.CategoryCode); break;
-                    case "work group code": field = nameof(OriginalInvoiceDetails.WorkGroupCode); break;
-                    case "process category": field = nameof(OriginalInvoiceDetails.ProcessCategory); break;
-                    case "order number": field = nameof(OriginalInvoiceDetails.OrderNumber); break;
-                    case "header financial year": field = nameof(OriginalInvoiceDetails.HeaderFinanicalYear); break;
-                    case "line financial year": field = nameof(OriginalInvoiceDetails.LineFinanicalYear); break;
-                    case "transaction financial year": field = nameof(OriginalInvoiceDetails.TransactionFinanicalYear); break;
-                    case "detail financial year": field = nameof(OriginalInvoiceDetails.DetailFinanicalYear); break;
-                    case "purchase type": field = nameof(OriginalInvoiceDetails.PurchaseType); break;
-                    case "pin": field = nameof(OriginalInvoiceDetails.PIN); break;
-                    case "pohr description": field = nameof(OriginalInvoiceDetails.POHRDescription); break;
+                    case "work category code": field = nameof(OriginalOrderDetails.CategoryCode); break;
+                    case "work group code": field = nameof(OriginalOrderDetails.WorkGroupCode); break;
+                    case "process category": field = nameof(OriginalOrderDetails.ProcessCategory); break;
+                    case "header financial year": field = nameof(OriginalOrderDetails.HeaderFinanicalYear); break;
+                    case "line financial year": field = nameof(OriginalOrderDetails.LineFinanicalYear); break;
+                    case "transaction financial year": field = nameof(OriginalOrderDetails.TransactionFinanicalYear); break;
+                    case "detail financial year": field = nameof(OriginalOrderDetails.DetailFinanicalYear); break;
+                    case "purchase type": field = nameof(OriginalOrderDetails.PurchaseType); break;
+                    case "po":
+                    case "purchase order": field = nameof(OriginalOrderDetails.PurchaseOrderNumber); break;
+                    case "order description":
+                    case "purchase order description": field = nameof(OriginalOrderDetails.PurchaseOrderDescription); break;
                     case "location":
-                    case "location code": field = nameof(OriginalInvoiceDetails.LocationCode); break;
-                    case "invoice number":
-                    case "supplier invoice no": field = nameof(OriginalInvoiceDetails.SupplierInvoiceNo); break;
-                    case "status": field = nameof(OriginalInvoiceDetails.Status); break;
-                    case "tax code conversion": field = nameof(OriginalInvoiceDetails.TaxCodeConversionRate); break;
+                    case "location code": field = nameof(OriginalOrderDetails.LocationCode); break;
+                    case "buyer code":
+                    case "buyer card code": field = nameof(OriginalOrderDetails.BuyerCardCode); break;
+                    case "buyer card name": field = nameof(OriginalOrderDetails.BuyerCardName); break;
+                    case "status": field = nameof(OriginalOrderDetails.Status); break;
                     default: continue;
                 }
 
