@@ -399,6 +399,8 @@ namespace PriraTor.Connectors.VelviNix.Financials.Service
             actions.RegsiterType<ISearch, SearchPurchaseInvoices>(() => new SearchPurchaseInvoices(this));
             actions.RegsiterType<ISearch, SearchPurchaseOrders>(() => new SearchPurchaseOrders(this));
             actions.RegsiterType<ISearch, SearchSuppliers>(() => new SearchSuppliers(this));
+            actions.RegsiterType<ISearch, SearchOriginalInvoices>(() => new SearchOriginalInvoices(this));
+            actions.RegsiterType<ISearch, SearchOriginalOrders>(() => new SearchOriginalOrders(this));
         }
 
         /// <summary>

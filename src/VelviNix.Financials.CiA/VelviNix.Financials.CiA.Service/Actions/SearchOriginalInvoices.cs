@@ -14,7 +14,8 @@ namespace PriraTor.Connectors.VelviNix.Financials.Service.Actions
     /// <summary>
     /// Search provider for searching supplier purchase invoices.
     /// </summary>
-    internal class SearchOriginalInvoices : SearchProviderBase<OriginalInvoiceSearchParams, OriginalInvoiceDetails>
+    [ActionDescriptor(nameof(SearchOriginalInvoices), "Search Original Invoices", Description = "Search for an original invoice.")]
+    internal class SearchOriginalInvoices : SearchProviderBase<OriginalInvoiceSearchParams, OriginalInvoiceDetails>, ISearch
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="SearchOriginalInvoices"/> class.
@@ -24,6 +25,32 @@ namespace PriraTor.Connectors.VelviNix.Financials.Service.Actions
         public SearchOriginalInvoices(Connector connector)
             : base(connector)
         {
+        }
+
+        /// <summary>
+        /// Describe the search nodes, and their properties, that <see cref="LoadSearchParams"/> reads.
+        /// </summary>
+        public Task<GetSearchTypesResult> GetSearchTypesAsync(IContext context,
+                                                              ISettings connection_settings,
+                                                              Sdk.Service.Authorisation.ClientAuthorisation client_authorisation,
+                                                              ISettings search_settings,
+                                                              System.Threading.CancellationToken cancellation_token)
+        {
+            return Task.FromResult(new GetSearchTypesResult(StatusCodes.OK, new[]
+            {
+                MakeSearchType("PIN", "PIN"),
+                MakeSearchType("Supplier", "Account", "ABN", "Bank Account Number", "Branch Number"),
+                MakeSearchType("Description", "Description"),
+                MakeSearchType("Status", "Status"),
+                MakeSearchType("Supplier Invoice No", "Supplier Invoice No"),
+                MakeSearchType("Details", "Entity Type", "Entity Code", "Employee ID", "Work Category", "Work Group", "Process Category", "Order number", "Header Financial Year", "Line Financial Year", "Transaction Financial Year", "Detail Financial Year", "Purchase Type"),
+                MakeSearchType("Location", "Location Code"),
+                MakeSearchType("Cost Center", "Cost Center", "Cost Center Code"),
+                MakeSearchType("Project", "Project Code"),
+                MakeSearchType("Work Order", "Work Order Code"),
+                MakeSearchType("Cost Object 1", "Cost Object 1 Code"),
+                MakeSearchType("Cost Object 2", "Cost Object 2 Code")
+            }));
         }
 
         /// <summary>

@@ -15,7 +15,8 @@ namespace PriraTor.Connectors.VelviNix.Financials.Service.Actions
     /// <summary>
     /// Search provider for purchase orders.
     /// </summary>
-    internal class SearchOriginalOrders : SearchProviderBase<OriginalOrderSearchParams, OriginalOrderDetails>
+    [ActionDescriptor(nameof(SearchOriginalOrders), "Search Original Orders", Description = "Search for an original order.")]
+    internal class SearchOriginalOrders : SearchProviderBase<OriginalOrderSearchParams, OriginalOrderDetails>, ISearch
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="SearchOriginalOrders"/> class.
@@ -25,6 +26,32 @@ namespace PriraTor.Connectors.VelviNix.Financials.Service.Actions
         public SearchOriginalOrders(Connector connector)
             : base(connector)
         {
+        }
+
+        /// <summary>
+        /// Describe the search nodes, and their properties, that <see cref="LoadSearchParams"/> reads.
+        /// </summary>
+        public Task<GetSearchTypesResult> GetSearchTypesAsync(IContext context,
+                                                              ISettings connection_settings,
+                                                              Sdk.Service.Authorisation.ClientAuthorisation client_authorisation,
+                                                              ISettings search_settings,
+                                                              System.Threading.CancellationToken cancellation_token)
+        {
+            return Task.FromResult(new GetSearchTypesResult(StatusCodes.OK, new[]
+            {
+                MakeSearchType("Purchase Order", "PIN"),
+                MakeSearchType("Supplier", "Account", "ABN", "Bank Account Number", "Branch Number"),
+                MakeSearchType("Buyer", "Code"),
+                MakeSearchType("Description", "Description"),
+                MakeSearchType("Details", "Entity Type", "Entity Code", "Employee ID", "Work Category", "Work Group", "Process Category", "Order Number", "Purchase Type", "Header Financial Year", "Line Financial Year", "Transaction Financial Year", "Detail Financial Year"),
+                MakeSearchType("Location", "Location Code"),
+                MakeSearchType("Cost Center", "Cost Center", "Cost Center Code"),
+                MakeSearchType("Project", "Project Code"),
+                MakeSearchType("Work Order", "Work Order Code"),
+                MakeSearchType("Cost Object 1", "Cost Object 1 Code"),
+                MakeSearchType("Cost Object 2", "Cost Object 2 Code"),
+                MakeSearchType("Dates", "Use Requested Delivery Date", "From", "To")
+            }));
         }
 
         /// <summary>

@@ -286,5 +286,20 @@ namespace PriraTor.Connectors.VelviNix.Financials.Service.Actions
         /// Collection of node property instances.
         /// </returns>
         protected abstract IEnumerable<NodeProperty> MakeSearchNodeProperties(IEnumerable<string> display_fields);
+
+        /// <summary>
+        /// Describe a search node as a search type, and each of its properties as a search field.
+        /// </summary>
+        protected static SearchType MakeSearchType(string node_name, params string[] property_names)
+        {
+            var search_type = new SearchType(node_name, node_name);
+
+            foreach (var property_name in property_names)
+            {
+                search_type.Fields.Add(new SearchField(property_name, property_name, new[] { FilterOperators.Contains }, ""));
+            }
+
+            return search_type;
+        }
     }
 }

@@ -14,7 +14,8 @@ namespace PriraTor.Connectors.VelviNix.Financials.Service.Actions
     /// <summary>
     /// Search provider for suppliers.
     /// </summary>
-    internal class SearchSuppliers : SearchProviderBase<SupplierSearchParams, ChartAccountDetails>
+    [ActionDescriptor(nameof(SearchSuppliers), "Search Suppliers", Description = "Search for a supplier.")]
+    internal class SearchSuppliers : SearchProviderBase<SupplierSearchParams, ChartAccountDetails>, ISearch
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="SearchSuppliers"/> class.
@@ -24,6 +25,30 @@ namespace PriraTor.Connectors.VelviNix.Financials.Service.Actions
         public SearchSuppliers(Connector connector)
             : base(connector)
         {
+        }
+
+        /// <summary>
+        /// Describe the search nodes, and their properties, that <see cref="LoadSearchParams"/> reads.
+        /// </summary>
+        public Task<GetSearchTypesResult> GetSearchTypesAsync(IContext context,
+                                                              ISettings connection_settings,
+                                                              Sdk.Service.Authorisation.ClientAuthorisation client_authorisation,
+                                                              ISettings search_settings,
+                                                              System.Threading.CancellationToken cancellation_token)
+        {
+            return Task.FromResult(new GetSearchTypesResult(StatusCodes.OK, new[]
+            {
+                MakeSearchType("SupplierNumber", "Name"),
+                MakeSearchType("Account", "Name"),
+                MakeSearchType("Type", "Name"),
+                MakeSearchType("Legal Information", "ABN", "ACN", "Vendor Defined 1", "Vendor Defined 2", "Vendor Defined 3"),
+                MakeSearchType("Bank Account Number", "Name"),
+                MakeSearchType("Branch Number", "Name"),
+                MakeSearchType("Budgeting Controls", "Name"),
+                MakeSearchType("Banking Payment Details", "Name"),
+                MakeSearchType("Status", "Name"),
+                MakeSearchType("Trading Account", "Name")
+            }));
         }
 
         /// <summary>

@@ -305,6 +305,46 @@ namespace PriraTor.Connectors.VelviNix.Financials.Client.Actions
             }
         }
 
+        /// <summary>
+        /// Validation settings: the search settings alone.
+        /// </summary>
+        protected bool ValidationSettingDefinitions(ISettings setting_definitions)
+        {
+            AddSettingsDefinitions(setting_definitions);
+            return true;
+        }
+
+        /// <summary>
+        /// Validate by searching with the validation settings: passes when at least one record matches.
+        /// </summary>
+        protected ActionResult ValidateSearch(IContext context, ISettings connection_settings,
+            ISettings validation_settings, string not_found_message)
+        {
+            if (!this.Connector.CreateClient(context, connection_settings, out FinancialsClient client))
+                return ActionResult.Error;
+
+            using (client)
+            {
+                try
+                {
+                    var search_results = ExecuteSearchAsync(context, client, GetSearchParamsFromSettings(context, validation_settings)).GetAwaiter().GetResult();
+                    context.LogDebugMessage(LogLevel.Verbose, $"{search_results.Count} results found");
+
+                    if (search_results.Count > 0)
+                        return ActionResult.Success;
+
+                    context.LogUserErrorMessage(not_found_message);
+                    return ActionResult.Failed;
+                }
+                catch (Exception ex)
+                {
+                    context.LogException(LogLevel.Error, ex, false);
+                    context.LogUserErrorMessage(ex.Message);
+                    return ActionResult.Error;
+                }
+            }
+        }
+
         private static void ReplaceValuesWithSelectedItems(
             IEnumerable<TSearchResult> selected_items,
             string display_value_format,
