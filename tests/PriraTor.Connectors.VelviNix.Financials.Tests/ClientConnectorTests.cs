@@ -28,11 +28,17 @@ namespace PriraTor.Connectors.VelviNix.Financials.Tests
             _connection[Connector.Settings.PASSWORD].Value = ServerFixture.Password;
         }
 
+        private TAction CreateAction<TAction>(string action_id, out ClientSettings action_settings) where TAction : IActionProvider
+        {
+            var action = _actions.Create<TAction>(action_id);
+            action_settings = new ClientSettings();
+            action.SettingDefinitions(_context, action_settings);
+            return action;
+        }
+
         private (ActionResult Result, List<string> Display, List<string> Hidden) Lookup(string action_id, string existing_value, params (string Id, string Value)[] settings)
         {
-            var action = _actions.Create<IKfiBrowse>(action_id);
-            var action_settings = new ClientSettings();
-            action.SettingDefinitions(_context, action_settings);
+            var action = CreateAction<IKfiBrowse>(action_id, out var action_settings);
             foreach (var (id, value) in settings)
             {
                 action_settings[id].Value = value;
@@ -163,9 +169,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.Tests
         [Fact]
         public void J9_browse_chooses_display_fields_and_value_format_placeholders_from_the_result_properties()
         {
-            var action = _actions.Create<IKfiBrowse>("SearchSuppliers");
-            var action_settings = new ClientSettings();
-            action.SettingDefinitions(_context, action_settings);
+            var action = CreateAction<IKfiBrowse>("SearchSuppliers", out var action_settings);
 
             _context.ChooseFromListAnswer = new List<string> { "Name", "Bogus", "ABN" };
             Assert.True(action_settings.Browse(_context, "DisplayFields"));
@@ -211,9 +215,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.Tests
         [Fact]
         public void Output_value_format_gives_hidden_data()
         {
-            var action = _actions.Create<IKfiBrowse>("SearchSuppliers");
-            var action_settings = new ClientSettings();
-            action.SettingDefinitions(_context, action_settings);
+            var action = CreateAction<IKfiBrowse>("SearchSuppliers", out var action_settings);
             action.FieldReturnsHiddenData(_context, _connection, action_settings, out var without_format);
             action_settings["HiddenValueFormat"].Value = "{ChartAccountCode}";
             action.FieldReturnsHiddenData(_context, _connection, action_settings, out var with_format);
@@ -228,9 +230,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.Tests
         [Fact]
         public void Display_as_list_makes_a_combo_box_field()
         {
-            var action = _actions.Create<IKfiBrowse>("SearchSuppliers");
-            var action_settings = new ClientSettings();
-            action.SettingDefinitions(_context, action_settings);
+            var action = CreateAction<IKfiBrowse>("SearchSuppliers", out var action_settings);
             action.GetKfiFieldType(_context, _connection, action_settings, out var default_type);
             action_settings["DisplayAsList"].Value = "true";
             action.GetKfiFieldType(_context, _connection, action_settings, out var list_type);
@@ -265,9 +265,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.Tests
         [InlineData("ValidateSupplier", "ABN", "51824753556", "No matching supplier was found.")]
         public void J10_J11_J12_validation_passes_when_a_record_matches_the_document(string action_id, string setting_id, string matching_value, string message)
         {
-            var validation = _actions.Create<IValidation>(action_id);
-            var validation_settings = new ClientSettings();
-            validation.SettingDefinitions(_context, validation_settings);
+            var validation = CreateAction<IValidation>(action_id, out var validation_settings);
             validation_settings[setting_id].Value = "{Field}";
 
             _context.FieldValues["Field"] = matching_value;
