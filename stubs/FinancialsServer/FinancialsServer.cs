@@ -149,7 +149,7 @@ namespace Stubs
         /// </summary>
         private static bool Matches(JObject record, JObject parameters, System.Collections.Specialized.NameValueCollection query)
         {
-            foreach (string name in query)
+            foreach (var name in query.AllKeys.Where(key => key != null))
             {
                 var field_name = (string)parameters?[name] ?? name;
                 var field = record.Properties().FirstOrDefault(p => string.Equals(p.Name, field_name, StringComparison.OrdinalIgnoreCase))?.Value;
