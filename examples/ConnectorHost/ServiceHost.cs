@@ -68,7 +68,7 @@ namespace ConnectorHost
 
             var result = search.SearchNodesAsync(context, connection_settings, client_authorisation, search_settings, search_query, null, CancellationToken.None).Result;
             Console.WriteLine($"Status: {result.Status}");
-            foreach (var error in result.Errors ?? new string[0])
+            foreach (var error in result.Errors)
             {
                 Console.WriteLine($"Error: {error}");
             }
