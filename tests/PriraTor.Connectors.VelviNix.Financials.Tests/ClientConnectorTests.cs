@@ -177,10 +177,14 @@ namespace PriraTor.Connectors.VelviNix.Financials.Tests
             Assert.True(action_settings.Browse(_context, "DisplayValueFormat"));
             _context.ChooseFromListAnswer = null;
             Assert.True(action_settings.Browse(_context, "HiddenValueFormat"));
+            var hidden_after_cancel = action_settings["HiddenValueFormat"].Value;
+            _context.ChooseFromListAnswer = new List<string> { "ChartAccountCode" };
+            Assert.True(action_settings.Browse(_context, "HiddenValueFormat"));
 
             Assert.Equal("Name,ABN", action_settings["DisplayFields"].Value);
             Assert.Equal("{Name} {ABN}", action_settings["DisplayValueFormat"].Value);
-            Assert.Equal("", action_settings["HiddenValueFormat"].Value);
+            Assert.Equal("", hidden_after_cancel);
+            Assert.Equal("{ChartAccountCode}", action_settings["HiddenValueFormat"].Value);
         }
 
         [Fact]

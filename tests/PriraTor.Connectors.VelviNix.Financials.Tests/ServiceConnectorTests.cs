@@ -166,10 +166,12 @@ namespace PriraTor.Connectors.VelviNix.Financials.Tests
         public async Task Display_fields_choose_and_map_the_columns_and_unknown_names_are_dropped()
         {
             var by_property = await SearchAsync("SearchPurchaseInvoices", Filters(("DocumentReference", "TX-77")), "Amount,Bogus,DocumentReference");
-            var by_label = await SearchAsync("SearchOriginalInvoices", Nodes(("PIN", "PIN", "PIN-7002")), "supplier name,Bogus,Location");
+            var by_label = await SearchAsync("SearchOriginalInvoices", Nodes(("PIN", "PIN", "PIN-7002")), "supplier name,Bogus,Location,Work Group");
+            var spaced = await SearchAsync("SearchOriginalOrders", Nodes(("Purchase Order", "PIN", "PO1002")), "PO, Order Number, Work Category");
 
             Assert.Equal(new[] { ("Amount", "Amount"), ("DocumentReference", "Document Reference") }, by_property.Columns.Select(c => (c.Name, c.Value)));
-            Assert.Equal(new[] { ("supplier name", "SupplierName"), ("Location", "LocationCode") }, by_label.Columns.Select(c => (c.Name, c.Value)));
+            Assert.Equal(new[] { ("supplier name", "SupplierName"), ("Location", "LocationCode"), ("Work Group", "WorkGroupCode") }, by_label.Columns.Select(c => (c.Name, c.Value)));
+            Assert.Equal(new[] { ("PO", "PurchaseOrderNumber"), ("Order Number", "OrderNumber"), ("Work Category", "CategoryCode") }, spaced.Columns.Select(c => (c.Name, c.Value)));
         }
 
         [Fact]

@@ -290,7 +290,9 @@ namespace PriraTor.Connectors.VelviNix.Financials.Service.Actions
                     case "entity code": field = nameof(OriginalInvoiceDetails.EntityCode); break;
                     case "employee id": field = nameof(OriginalInvoiceDetails.EmployeeId); break;
                     case "category code":
+                    case "work category":
                     case "work category code": field = nameof(OriginalInvoiceDetails.CategoryCode); break;
+                    case "work group":
                     case "work group code": field = nameof(OriginalInvoiceDetails.WorkGroupCode); break;
                     case "process category": field = nameof(OriginalInvoiceDetails.ProcessCategory); break;
                     case "order number": field = nameof(OriginalInvoiceDetails.OrderNumber); break;

@@ -306,9 +306,12 @@ namespace PriraTor.Connectors.VelviNix.Financials.Service.Actions
                     case "entity code": field = nameof(OriginalOrderDetails.EntityCode); break;
                     case "employee id": field = nameof(OriginalOrderDetails.EmployeeId); break;
                     case "category code":
+                    case "work category":
                     case "work category code": field = nameof(OriginalOrderDetails.CategoryCode); break;
+                    case "work group":
                     case "work group code": field = nameof(OriginalOrderDetails.WorkGroupCode); break;
                     case "process category": field = nameof(OriginalOrderDetails.ProcessCategory); break;
+                    case "order number": field = nameof(OriginalOrderDetails.OrderNumber); break;
                     case "header financial year": field = nameof(OriginalOrderDetails.HeaderFinanicalYear); break;
                     case "line financial year": field = nameof(OriginalOrderDetails.LineFinanicalYear); break;
                     case "transaction financial year": field = nameof(OriginalOrderDetails.TransactionFinanicalYear); break;

@@ -73,7 +73,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.Service.Actions
             {
                 // Note: No need to check any of these are null, it will return empty setting object if the collection does not have them.
 
-                DisplayFields = action_settings[DISPLAY_FIELDS].Value?.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries).ToList();
+                DisplayFields = action_settings[DISPLAY_FIELDS].Value?.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries).Select(field => field.Trim()).ToList();
                 ResultsLimit = action_settings[RESULTS_LIMIT].ValueAsInt32(0);
             }
 

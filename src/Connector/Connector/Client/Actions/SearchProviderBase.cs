@@ -179,7 +179,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.Client.Actions
                                 null, true, out var selected_placeholders, null, e.Context.OwnerWindow) == ActionResult.Success)
                             {
                                 List<string> bracketed_placeholders = selected_placeholders.Select(property_name => "{" + property_name + "}").ToList();
-                                e.NewValue += " " + string.Join(" ", bracketed_placeholders);
+                                e.NewValue += (string.IsNullOrEmpty(e.NewValue) ? "" : " ") + string.Join(" ", bracketed_placeholders);
                             }
                             break;
                         }
