@@ -48,7 +48,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.UI.Presenters
 
             ViewModel.Reset = Register(new DelegateCommand(Reset, () => !ViewModel.IsBusy), nameof(ViewModel.IsBusy));
             ViewModel.Search = Register(new AsyncDelegateCommand(SearchAsync, () => !ViewModel.IsBusy), nameof(ViewModel.IsBusy));
-            ViewModel.Select = Register(new DelegateCommand(Select, () => !ViewModel.IsBusy && ViewModel.selectedItem != null ), nameof(ViewModel.IsBusy), nameof(ViewModel.selectedItem));
+            ViewModel.Select = Register(new DelegateCommand(Select, () => !ViewModel.IsBusy && ViewModel.SelectedItem != null ), nameof(ViewModel.IsBusy), nameof(ViewModel.SelectedItem));
             ViewModel.Cancel = Register(new DelegateCommand(Cancel, () => !ViewModel.IsBusy), nameof(ViewModel.IsBusy));
 
             AttachViewModelEvents();
@@ -107,7 +107,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.UI.Presenters
 
         private void Select()
         {
-            SelectedItem = (TModel)ViewModel.selectedItem;
+            SelectedItem = (TModel)ViewModel.SelectedItem;
             View.DialogResult = true;
         }
 

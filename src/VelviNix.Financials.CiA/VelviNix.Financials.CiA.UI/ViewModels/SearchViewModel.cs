@@ -18,7 +18,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.UI.ViewModels
         }
 
         private object _selectedItem;
-        public object selectedItem
+        public object SelectedItem
         {
             get { return _selectedItem; }
             set { SetProperty(ref _selectedItem, value); }
