@@ -63,7 +63,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.Tests
         }
 
         [Fact]
-        public void J1_loads_and_registers_three_lookups_and_three_validations()
+        public void Loads_and_registers_three_lookups_and_three_validations()
         {
             Assert.Equal(new[] { "SearchPurchaseInvoices", "SearchPurchaseOrders", "SearchSuppliers" },
                 _actions.Actions.Where(a => a.Interface == typeof(IKfiBrowse)).Select(a => a.Descriptor.Id));
@@ -74,7 +74,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.Tests
         }
 
         [Fact]
-        public void J2_settings_show_only_the_fields_of_the_authentication_type()
+        public void Settings_show_only_the_fields_of_the_authentication_type()
         {
             string[] Visible() => _connection.All.Where(s => s.Visible).Select(s => s.Id).ToArray();
 
@@ -87,7 +87,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.Tests
         }
 
         [Fact]
-        public void J2_a_missing_service_url_is_refused()
+        public void A_missing_service_url_is_refused()
         {
             _connection[Connector.Settings.SERVICE_URL].Value = "";
 
@@ -98,7 +98,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.Tests
         }
 
         [Fact]
-        public void J3_Login_fills_user_and_password_through_the_host_placeholders()
+        public void Login_fills_user_and_password_through_the_host_placeholders()
         {
             _connection[Connector.Settings.USER_ID].Value = "{Operator}";
             _connection[Connector.Settings.PASSWORD].Value = "{OperatorPassword}";
@@ -112,7 +112,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.Tests
         }
 
         [Fact]
-        public void J4_OAuth_signs_in_once_for_lookups_with_the_same_client_id()
+        public void OAuth_signs_in_once_for_lookups_with_the_same_client_id()
         {
             UseOAuth();
             var tokens_before = _server.Server.TokensIssued;
@@ -126,7 +126,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.Tests
         }
 
         [Fact]
-        public void J4_OAuth_is_refused_in_routing_mode()
+        public void OAuth_is_refused_in_routing_mode()
         {
             UseOAuth();
             _context.RoutingMode = true;
@@ -136,7 +136,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.Tests
         }
 
         [Fact]
-        public void J5_purchase_invoice_lookup_uses_the_document_field_values()
+        public void Purchase_invoice_lookup_uses_the_document_field_values()
         {
             _context.FieldValues["Supplier"] = "S2002";
 
@@ -146,7 +146,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.Tests
         }
 
         [Fact]
-        public void J6_purchase_order_lookup_uses_the_document_field_values()
+        public void Purchase_order_lookup_uses_the_document_field_values()
         {
             _context.FieldValues["Account"] = "S1001";
             _context.FieldValues["Reference"] = "FACILITIES";
@@ -157,7 +157,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.Tests
         }
 
         [Fact]
-        public void J7_supplier_lookup_uses_the_document_field_values()
+        public void Supplier_lookup_uses_the_document_field_values()
         {
             _context.FieldValues["SupplierABN"] = "33102417032";
 
@@ -167,7 +167,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.Tests
         }
 
         [Fact]
-        public void J9_browse_chooses_display_fields_and_value_format_placeholders_from_the_result_properties()
+        public void Browse_chooses_display_fields_and_value_format_placeholders_from_the_result_properties()
         {
             var action = CreateAction<IKfiBrowse>("SearchSuppliers", out var action_settings);
 
@@ -267,7 +267,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.Tests
         [InlineData("ValidatePurchaseInvoice", "DocumentReference", "TX-77", "No matching purchase invoice was found.")]
         [InlineData("ValidatePurchaseOrder", "PurchaseOrderNumber", "PO1002", "No matching purchase order was found.")]
         [InlineData("ValidateSupplier", "ABN", "51824753556", "No matching supplier was found.")]
-        public void J10_J11_J12_validation_passes_when_a_record_matches_the_document(string action_id, string setting_id, string matching_value, string message)
+        public void Validation_passes_when_a_record_matches_the_document(string action_id, string setting_id, string matching_value, string message)
         {
             var validation = CreateAction<IValidation>(action_id, out var validation_settings);
             validation_settings[setting_id].Value = "{Field}";

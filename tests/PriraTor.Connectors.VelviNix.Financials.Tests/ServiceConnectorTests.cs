@@ -59,7 +59,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.Tests
         private static string[] Ids(SearchNodesResult result) => result.SearchNodes.Select(n => n.Id).ToArray();
 
         [Fact]
-        public void J13_registers_the_searches_and_the_connection_settings()
+        public void Registers_the_searches_and_the_connection_settings()
         {
             Assert.Equal(new[] { "SearchPurchaseInvoices", "SearchPurchaseOrders", "SearchSuppliers", "SearchOriginalInvoices", "SearchOriginalOrders" },
                 _actions.Actions.Select(a => a.Descriptor.Id));
@@ -70,7 +70,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.Tests
         }
 
         [Fact]
-        public async Task J14_OAuth_client_credentials_token_is_kept_in_the_client_authorisation_and_reused()
+        public async Task OAuth_client_credentials_token_is_kept_in_the_client_authorisation_and_reused()
         {
             _connection[Connector.Settings.AUTHENTICATION_TYPE].Value = "OAuth";
             _connection[Connector.Settings.CLIENT_ID].Value = ServerFixture.ClientId;
@@ -90,7 +90,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.Tests
         }
 
         [Fact]
-        public async Task J14_bad_service_url_gives_InvalidOrMissingSetting()
+        public async Task Bad_service_url_gives_InvalidOrMissingSetting()
         {
             _connection[Connector.Settings.SERVICE_URL].Value = "not a url";
 
@@ -101,7 +101,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.Tests
         }
 
         [Fact]
-        public async Task J15_purchase_invoices_are_filtered_by_the_query_filters()
+        public async Task Purchase_invoices_are_filtered_by_the_query_filters()
         {
             var result = await SearchAsync("SearchPurchaseInvoices", Filters(("DocumentRegister", "APINV"), ("SupplierAccountNumber", "S1001")));
 
@@ -111,7 +111,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.Tests
         }
 
         [Fact]
-        public async Task J16_purchase_orders_are_filtered_by_the_fields_their_search_types_describe()
+        public async Task Purchase_orders_are_filtered_by_the_fields_their_search_types_describe()
         {
             var search = _actions.Create<ISearch>("SearchPurchaseOrders");
             var search_types = await search.GetSearchTypesAsync(_context, _connection, new ClientAuthorisation(), new ServiceSettings(), CancellationToken.None);
@@ -124,7 +124,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.Tests
         }
 
         [Fact]
-        public async Task J17_suppliers_are_filtered_by_the_search_nodes()
+        public async Task Suppliers_are_filtered_by_the_search_nodes()
         {
             var search_types = await _actions.Create<ISearch>("SearchSuppliers").GetSearchTypesAsync(_context, _connection, new ClientAuthorisation(), new ServiceSettings(), CancellationToken.None);
 
@@ -136,7 +136,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.Tests
         }
 
         [Fact]
-        public async Task J18_original_invoices_are_filtered_by_the_search_nodes()
+        public async Task Original_invoices_are_filtered_by_the_search_nodes()
         {
             var result = await SearchAsync("SearchOriginalInvoices", Nodes(("Supplier", "Account", "S1001"), ("Details", "Header Financial Year", "2026")));
 
@@ -144,7 +144,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.Tests
         }
 
         [Fact]
-        public async Task J19_original_orders_are_filtered_by_the_requested_delivery_dates()
+        public async Task Original_orders_are_filtered_by_the_requested_delivery_dates()
         {
             var query = Nodes(("Dates", "From", "2026-02-01"), ("Supplier", "Account", "S1001"));
             query.SearchNodes[0].Properties.Add(new NodeProperty("To", "2026-04-30"));
