@@ -222,8 +222,8 @@ namespace PriraTor.Connectors.VelviNix.Financials.Service
                 setting_definitions.AddTextSetting(CLIENT_ID, "Client ID", "Client ID of the OAuth application registered for VelviNix Financials CiA");
                 setting_definitions.AddPasswordSetting(CLIENT_SECRET, "Client Secret", "Client Secret of the OAuth application registered for VelviNix Financials CiA");
 
-                setting_definitions.AddTextSetting("UserId", "User ID", "User ID for VelviNix Financials CiA");
-                setting_definitions.AddPasswordSetting("Password", "Password", "Password for VelviNix Financials CiA");
+                setting_definitions.AddTextSetting(USER_ID, "User ID", "User ID for VelviNix Financials CiA");
+                setting_definitions.AddPasswordSetting(PASSWORD, "Password", "Password for VelviNix Financials CiA");
 
                 return true;
             }
