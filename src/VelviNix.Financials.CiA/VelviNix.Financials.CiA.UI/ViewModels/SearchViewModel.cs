@@ -4,7 +4,7 @@ using PriraTor.UI.Wpf.Framework;
 
 namespace PriraTor.Connectors.VelviNix.Financials.UI.ViewModels
 {
-    public class SearchViewModel : PriraTor.UI.Wpf.Framework.ObservableObject
+    public class SearchViewModel : ObservableObject
     {
         public ObservableCollection<SearchFieldViewModel> SearchFields { get; }
         public ObservableCollection<SearchResultColumnViewModel> SearchResultColumns { get; }

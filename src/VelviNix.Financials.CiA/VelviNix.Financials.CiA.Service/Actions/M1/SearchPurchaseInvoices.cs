@@ -148,7 +148,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.Service.Actions
             public const string UNIQUE_NUMBER = "UniqueNumber";
             public const string UNITS = "Units";
 
-            public static readonly System.Collections.Generic.HashSet<string> ALL = new System.Collections.Generic.HashSet<string>()
+            public static readonly HashSet<string> ALL = new HashSet<string>()
             {
                 AMOUNT,
                 CANCEL,

@@ -148,7 +148,7 @@ namespace PriraTor.Connectors.VelviNix.Financials.Service.Actions
             public const string TOTAL_ORDER_AMOUNT_CURRENCY_INCLUSIVE = "TotalOrderAmountCurrencyInclusive";
             public const string TOTAL_RECEIPT_AMOUNT_CURRENCY_INCLUSIVE = "TotalReceiptAmountCurrencyInclusive";
 
-            public static readonly System.Collections.Generic.HashSet<string> ALL = new System.Collections.Generic.HashSet<string>()
+            public static readonly HashSet<string> ALL = new HashSet<string>()
             {
                 AMENDMENT_STATUS,
                 DEFAULT_DUE_DATE,
